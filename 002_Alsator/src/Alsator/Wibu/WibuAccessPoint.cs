@@ -59,14 +59,16 @@ namespace Alsator.Wibu
                 // Check that this really means no dongle rather than another type of failure
                 if (codeMeter.CmGetLastErrorCode() != 201)
                 {
+                    // The error text is read before CmRelease, so it tells of CmGetBoxes rather
+                    // than of the release.
+                    string errorText = codeMeter.CmGetLastErrorText();
+
                     // Released before throwing because callers such as LoadLicences call Close
                     // only after Open returns.
                     codeMeter.CmRelease(hcmse);
                     hcmse = null;
 
-                    // The error text is read after CmRelease, so it reflects the last API call
-                    // made, which is the release rather than CmGetBoxes.
-                    throw new WibuException("CmGetBoxes() error: \"{0}\"", codeMeter.CmGetLastErrorText());
+                    throw new WibuException("CmGetBoxes() error: \"{0}\"", errorText);
                 }
             }
 
@@ -373,8 +375,7 @@ namespace Alsator.Wibu
             if ((cmBoxEntry.SetPios & Convert.ToUInt32(GlobalEntryOption.CM_LT_TEXT)) ==
                  Convert.ToUInt32(GlobalEntryOption.CM_LT_TEXT))
             {
-                // The string is labelled UTC, but DateTime.Now is local time.
-                someInformation.Text = "CmDemo C# updated this entry at " + DateTime.Now.ToLongTimeString() + " (UTC)";
+                someInformation.Text = "CmDemo C# updated this entry at " + DateTime.UtcNow.ToLongTimeString() + " (UTC)";
 
                 if (false == codeMeter.CmCreateProductItemOption(hfsb,
                     CmCreateProductItemOptionOption.CM_CPIO_UPDATE_TEXT | CmCreateProductItemOptionOption.CM_CPIO_TEXT,
@@ -390,7 +391,7 @@ namespace Alsator.Wibu
             }
             else
             {
-                someInformation.Text = "CmDemo C# add this entry at " + DateTime.Now.ToLongTimeString() + " (UTC)";
+                someInformation.Text = "CmDemo C# add this entry at " + DateTime.UtcNow.ToLongTimeString() + " (UTC)";
 
                 if (false == codeMeter.CmCreateProductItemOption(hfsb,
                    CmCreateProductItemOptionOption.CM_CPIO_ADD_TEXT | CmCreateProductItemOptionOption.CM_CPIO_TEXT,
