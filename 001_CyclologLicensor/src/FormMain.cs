@@ -44,6 +44,7 @@ namespace CyclologLicensor
 			FileEnterTicketText  = xeResHelpDir + "EnterTicket.rtf";
 			FileChooseLicensesText = xeResHelpDir + "ChooseLicenses.rtf";
 			FileActivatingText   = xeResHelpDir + "Activating.rtf";
+			ErrorTextFileNotFount = "The help file was not found.";
 		}
 		
 		// set the common properties of all templates

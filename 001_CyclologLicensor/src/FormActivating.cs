@@ -1,0 +1,33 @@
+namespace CyclologLicensor
+{
+	public class FormActivating : FormTemplate
+	{
+		public FormActivating()
+		{
+			InitializeComponent();
+		}
+
+		#region Windows Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.SuspendLayout();
+			// 
+			// btnNext
+			// 
+			this.btnNext.Enabled = false;
+			// 
+			// FormActivating
+			// 
+			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+			this.ClientSize = new System.Drawing.Size(624, 444);
+			this.Name = "FormActivating";
+			this.ResumeLayout(false);
+
+		}
+		#endregion
+	}
+}
