@@ -74,7 +74,7 @@ namespace CodeMeter
         public UInt32 FeatureMap;
         public UInt32 SetPios;
         public UInt32 UnitCounter;
-        public CmTime ExpirationTime = new CmTime();
+        public CmTime ExpirationTime;
     }
 
     public class CmCredential
@@ -94,7 +94,7 @@ namespace CodeMeter
         public UInt32 ProductCode;
         public UInt32 FeatureMap;
         public string ClientAddress;
-        public CmCredential Credential = new CmCredential();
+        public CmCredential Credential;
         public UInt16 Ctrl;
         public UInt32 AccessMode;
         public UInt32 LastAccessTime;
