@@ -20,7 +20,7 @@ namespace CyclologLicensor
 		public static string FileEnterTicketText;
 		public static string FileChooseLicensesText;
 		public static string FileActivatingText;
-		public static string ErrorTextFileNotFount;
+		public static string ErrorTextFileNotFound;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -36,15 +36,15 @@ namespace CyclologLicensor
 
 			// Help files are looked up in a "help" folder beside the executable, so Welcome.rtf
 			// resolves to <exe folder>\help\Welcome.rtf whatever the working directory is.
-			string xeResDir = Path.GetDirectoryName(Application.ExecutablePath);
-			string xeResHelpDir = xeResDir + "\\help\\";
+			string exeDir = Path.GetDirectoryName(Application.ExecutablePath);
+			string helpDir = exeDir + "\\help\\";
 			
 			// restore help filenames
-			FileWelcomeText      = xeResHelpDir + "Welcome.rtf";
-			FileEnterTicketText  = xeResHelpDir + "EnterTicket.rtf";
-			FileChooseLicensesText = xeResHelpDir + "ChooseLicenses.rtf";
-			FileActivatingText   = xeResHelpDir + "Activating.rtf";
-			ErrorTextFileNotFount = "The help file was not found.";
+			FileWelcomeText      = helpDir + "Welcome.rtf";
+			FileEnterTicketText  = helpDir + "EnterTicket.rtf";
+			FileChooseLicensesText = helpDir + "ChooseLicenses.rtf";
+			FileActivatingText   = helpDir + "Activating.rtf";
+			ErrorTextFileNotFound = "The help file was not found.";
 		}
 		
 		// set the common properties of all templates
@@ -121,7 +121,7 @@ namespace CyclologLicensor
 			}
 			catch
 			{
-				richTextBox.Text = ErrorTextFileNotFount;
+				richTextBox.Text = ErrorTextFileNotFound;
 			}
 		}
 
