@@ -99,7 +99,7 @@ namespace EvleVan
                     Guid? preferencesRunUuid = this.licensorPrefs.ReadSessionStartedByCommanderUuid();
                     // A zero exit code alone is not enough; the stored UUID must equal runUuid,
                     // showing the licensor wrote results for this run.
-                    if (preferencesRunUuid.HasValue && preferencesRunUuid.GetValueOrDefault() == runUuid)
+                    if (preferencesRunUuid == runUuid)
                     {
                         success = true;
                     }
