@@ -15,8 +15,8 @@ namespace Alsator.Wibu
         {
             CM_CPS_CODEMETER = 0x0000,
             CM_CPS_CODEMETERACT = 0x0001,
-            CM_GF_BORROWCLIENT = (UInt16)(1 << 13),
-            CM_GF_BORROWSERVER = (UInt16)(1 << 14),
+            CM_GF_BORROWCLIENT = 1 << 13,
+            CM_GF_BORROWSERVER = 1 << 14,
         }
 
         /// <summary>

@@ -113,9 +113,8 @@ namespace Alsator.Wibu
                 wibuLicenceInfo = new WibuLicenceInfo((UInt16)boxMask, (UInt32)boxSerialNumber,
                     (UInt32)firmCode, (UInt32)productCode, (UInt32)featureMap);
 
-            WupiLicenceInfo info = new WupiLicenceInfo(wibuLicenceInfo,
+            return new WupiLicenceInfo(wibuLicenceInfo,
                 (WupiEngine.LicenseType)copyProtectionSystem);
-            return info;
         }
 
         private void ReadHiddenData()
